@@ -14,6 +14,15 @@ namespace baesc_csharp_lib
 		private const int TARGETMODE = 1;
 
 		/// <summary>
+		/// Kinds of target data; TARGMODE_OBS (observed target replicates) is the targetMode that
+		/// output() writes the target file for.
+		/// </summary>
+		public enum TARGTYPE
+		{
+			TARGMODE_OBS = TARGETMODE
+		}
+
+		/// <summary>
 		/// Static, so the column headers are shared by every analyte.
 		/// </summary>
 		public static List<string> factor_names = new List<string>();

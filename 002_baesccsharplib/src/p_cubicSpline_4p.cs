@@ -72,9 +72,17 @@ namespace baesc_csharp_lib
             parSampleSize = 4;
         }
 
+        /// <summary>
+        /// The calibration log-likelihood below, with the target replicates ff_target appended as
+        /// one more row at concentration cc_target.
+        /// </summary>
         public override double logLikelihood(int nPt, List<double> para, List<List<double> > ff, List<double> cc, List<double> ff_target, double cc_target)
 		{
-			return (5);
+			List<List<double> > ffAll = new List<List<double> >(ff);
+			List<double> ccAll = new List<double>(cc);
+			ffAll.Add(ff_target);
+			ccAll.Add(cc_target);
+			return logLikelihood(nPt, para, ffAll, ccAll);
 		}
 
         /// <summary>
@@ -107,7 +115,7 @@ namespace baesc_csharp_lib
             Matrix<double> cm = Matrix<double>.Build.Random(cVect.Count(), cVect.Count());
             Matrix<double> cm_inv;
 
-            build_cov_matrix(ref cVect, rho, sigma, ref cm);
+            build_cov_matrix(ref cVect, sigma, rho, ref cm);
 
             cm_inv = cm.Inverse();
             double detCm = cm.Determinant();
@@ -247,7 +255,7 @@ namespace baesc_csharp_lib
         }
 
         /// <summary>
-        /// Runs confInt up to 10 times. It stops early when median = fcalib_vec[0]/conc lies
+        /// Runs confInt up to 10 times. It stops early when median = result[1]/conc lies
         /// between 0.5 and 2; otherwise it keeps the run whose ratio is closest to 1.
         /// </summary>
         public void run_confInt(int iA, double conc, List<double> fcalib_vec, ref double[] cPtr)
@@ -263,9 +271,7 @@ namespace baesc_csharp_lib
             for (int i = 0; i < 10; i++)
             {
                 confInt(iA, fcalib_vec, ref result);
-                // median depends only on the inputs, not on result, so it has the same value in
-                // every pass.
-                median = fcalib_vec[0] / conc;
+                median = result[1] / conc;
 
                 if (median < 2 && median > 0.5)
                 {
@@ -751,8 +757,7 @@ namespace baesc_csharp_lib
             string writeFile = "-params_posterior.txt";
             FileInfo fi = new FileInfo(a[iA].name + writeFile);
             StreamWriter sw = fi.CreateText();
-            // The header lists more columns than the four values written on each row.
-            sw.WriteLine("steps\tA\tB\tC\tD\tE\ttau");
+            sw.WriteLine("steps\tA\tB\tsigma\trho");
 
             for (int i = 0; i < burnIn; i++)
             {

@@ -230,9 +230,7 @@ namespace baesc_csharp_lib
             double true_largest_ratio = 10000000;
             for (int k=0; k<10; ++k) {
                 confInt(iA, fcalib_vec, ref tmpPtr);
-                // The ratio compares the first replicate with conc, not the interval confInt
-                // produced.
-                ratio = fcalib_vec[0]/conc;
+                ratio = tmpPtr[1]/conc;
                 if (ratio < 2 && ratio > 0.5)
                 {
                     correct_answer[0]=tmpPtr[0];
