@@ -95,7 +95,13 @@ public class LogisticRun
 	}
 }
 
-public class LogisticTests : IClassFixture<LogisticRun>
+[CollectionDefinition("logistic run")]
+public class LogisticRunCollection : ICollectionFixture<LogisticRun>
+{
+}
+
+[Collection("logistic run")]
+public class LogisticTests
 {
 	private readonly p_logistic_5p pan;
 

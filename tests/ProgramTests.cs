@@ -6,7 +6,8 @@ using System.Windows.Forms.DataVisualization.Charting;
 using baesc_csharp_lib;
 using Xunit;
 
-public class ModuleTests : IClassFixture<LogisticRun>
+[Collection("logistic run")]
+public class ModuleTests
 {
 	private readonly p_logistic_5p pan;
 
