@@ -219,21 +219,62 @@ public class SplineTests : IClassFixture<SplineRun>
 
 }
 
-public class SplineFitTests
+/// <summary>
+/// A cubic-spline fit to the logistic levels, which span a wider range than the model's own form.
+/// </summary>
+public class SplineFit
 {
-	[Fact]
-	public void MCMC_FitsTheCurveToLogisticLevels()
+	public p_cubicSpline_4p spline = new p_cubicSpline_4p();
+
+	public SplineFit()
 	{
 		Data.enterNewFolder();
 		Data.write("cal.txt", Data.levels, Data.logistic, 3, false);
-		p_cubicSpline_4p spline = new p_cubicSpline_4p();
 		spline.readCalibrationData("cal.txt");
 		spline.set_burn_in_steps(2000);
 		spline.stats();
 		spline.MCMC(0);
+	}
+}
+
+public class SplineFitTests : IClassFixture<SplineFit>
+{
+	private readonly p_cubicSpline_4p spline;
+
+	public SplineFitTests(SplineFit fit)
+	{
+		spline = fit.spline;
+	}
+
+	[Fact]
+	public void MCMC_FitsTheCurveToLogisticLevels()
+	{
 		for (int j = 0; j < Data.levels.Length; j++)
 			Assert.InRange(spline.getExpectVal(0, Data.levels[j]) / spline.a[0].fCalMean[j], 0.8, 1.25);
 		Assert.Equal("sigma", File.ReadAllLines("IL6-params.txt")[3].Split('\t')[0]);
+	}
+
+	[Fact]
+	public void GetExpectVal_FollowsRefitParameters()
+	{
+		// The fit has predicted once already, for the sum of squares in IL6-params.txt.
+		p_cubicSpline_4p refit = new p_cubicSpline_4p();
+		refit.a.Add(spline.a[0]);
+		spline.a[0].param_v[3] *= 2;
+		double expected = refit.getExpectVal(0, 100), got = spline.getExpectVal(0, 100);
+		spline.a[0].param_v[3] /= 2;
+		Assert.Equal(expected, got, 6);
+	}
+
+	[Fact]
+	public void ConfInt_HalvesItsProposalWidthAndNotTheModelsSigma()
+	{
+		// At level 81 few proposals are accepted after burn-in. The trace shows the model's state.
+		double[] z = new double[3];
+		spline.confInt(0, spline.a[0].fCalib[4], ref z);
+		spline.initialize_trace_array(1);
+		spline.save_trace_value(0);
+		Assert.True(spline.posterior_array[2] / spline.a[0].param_v[2] > 0.65);
 	}
 }
 

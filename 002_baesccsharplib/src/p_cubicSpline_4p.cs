@@ -450,12 +450,12 @@ namespace baesc_csharp_lib
 									acceptTune /= 5;
 								}
 
-								if (sigma > 0.00001)
+								if (delta > 0.00001)
 								{
-									sigma /= 2;
+									delta /= 2;
 								}
 
-								conf_Rand.Sigma = sigma;
+								conf_Rand.Sigma = delta;
 							}
 
 							aCount_post = 0;
@@ -623,8 +623,8 @@ namespace baesc_csharp_lib
         }
 
         /// <summary>
-        /// Predicted signal at conc: exp(A + B*conc + k*C^-1*r). The covariance matrix cm is built
-        /// on first use and cached, so later parameter changes do not update it.
+        /// Predicted signal at conc: exp(A + B*conc + k*C^-1*r), with the covariance matrix cm built
+        /// from the current param_v.
         /// </summary>
         public override double getExpectVal(int iA, double conc)
         {
@@ -640,11 +640,8 @@ namespace baesc_csharp_lib
                 }
             }
 
-            if (cm.RowCount == 0)
-            {
-                cm = Matrix<double>.Build.Random(cCalib_test.Count(), cCalib_test.Count());
-                build_cov_matrix(ref cCalib_test, a[iA].param_v[2], a[iA].param_v[3], ref cm);
-            }
+            cm = Matrix<double>.Build.Random(cCalib_test.Count(), cCalib_test.Count());
+            build_cov_matrix(ref cCalib_test, a[iA].param_v[2], a[iA].param_v[3], ref cm);
 
             double detCm = cm.Determinant();
             Matrix<double> cm_inv = cm.Inverse();

@@ -395,9 +395,8 @@ namespace baesc_csharp_lib
                                 if ((((double)local_obsMCMC2)/1000)>0.7)
                                 {
                                     alg_adjust = alg_adjust*1;
-                                    // sigmaCI0 is doubled here, but conf_Rand.Sigma is not updated
-                                    // on this path.
                                     sigmaCI0 = sigmaCI0*2;
+                                    conf_Rand.Sigma = sigmaCI0;
                                 }
                                 if ((((double)local_obsMCMC2)/1000) < 0.075)
                                 {

@@ -267,6 +267,7 @@ namespace baesc_csharp_lib
             reset_initial_parameters(iA);
             if (posterior_output && !initialize_trace_array(burn_in_steps)) {
                 Console.WriteLine("Error in initialize the trace array, quit....\n");
+                return;
             }
             int counter = 0;
             do 

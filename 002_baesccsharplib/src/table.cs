@@ -20,6 +20,7 @@ namespace baesc_csharp_lib
         public int read(string filename)
         {
             nRow=0;
+            element.Clear();
             string line;
                 FileInfo theSourceFile = new FileInfo(filename);
                 if (!theSourceFile.Exists) {
