@@ -59,49 +59,49 @@ internal unsafe partial class Module1
 	{
 		// Clears every series before refilling, so repeated calls replace the plot instead of
 		// appending to it. Series 0 takes the measured points and series 1 the fitted curve.
-		for (int uj2 = 0; uj2 < cht.Series.Count; uj2++)
+		for (int s = 0; s < cht.Series.Count; s++)
 		{
-			cht.Series[uj2].Points.Clear();
+			cht.Series[s].Points.Clear();
 		}
-		int num = 0;
-		for (int ul = 0; ul < pan.a[0].fCalib.Count; ul++)
+		int nPoints = 0;
+		for (int i = 0; i < pan.a[0].fCalib.Count; i++)
 		{
-			num += pan.a[0].fCalib[ul].Count;
+			nPoints += pan.a[0].fCalib[i].Count;
 		}
-		float[] fx = new float[num];
-		int num2 = 0;
-		for (int ul = 0; ul < pan.a[0].fCalib.Count; ul++)
+		float[] fx = new float[nPoints];
+		int iPoint = 0;
+		for (int i = 0; i < pan.a[0].fCalib.Count; i++)
 		{
-			for (int ul2 = 0; ul2 < pan.a[0].fCalib[ul].Count; ul2++)
+			for (int j = 0; j < pan.a[0].fCalib[i].Count; j++)
 			{
-				fx[num2] = (float)pan.a[0].cCalib[ul];
-				float num8 = (float)pan.a[0].fCalib[ul][ul2];
+				fx[iPoint] = (float)pan.a[0].cCalib[i];
+				float response = (float)pan.a[0].fCalib[i][j];
 				// Each replicate response is plotted at the log10 of its calibration
 				// concentration, so a zero or negative concentration gives an infinite or NaN x
 				// value.
-				cht.Series[0].Points.AddXY((double)(float)Math.Log10((double)fx[num2]), (double)num8);
-				num2++;
+				cht.Series[0].Points.AddXY((float)Math.Log10(fx[iPoint]), response);
+				iPoint++;
 			}
 		}
-		if (num > 0)
+		if (nPoints > 0)
 		{
 			float xMax;
 			float xMin;
-			// fx is pinned only while the pointer scans run; both scans read num elements, so they
-			// rely on num > 0.
+			// fx is pinned only while the pointer scans run; both scans read nPoints elements, so
+			// they rely on nPoints > 0.
 			fixed (float* p = fx)
 			{
-				xMax = max_in_array(p, num);
-				xMin = min_in_array(p, num);
+				xMax = max_in_array(p, nPoints);
+				xMin = min_in_array(p, nPoints);
 			}
-			for (int v1 = 0; v1 < 500; v1++)
+			for (int k = 0; k < 500; k++)
 			{
 				// Samples 500 evenly spaced concentrations from xMin upward; with step (xMax -
 				// xMin) / 500 the last sample is xMax minus one step, so xMax itself is never
 				// plotted. For xMin 1 and xMax 1001 the samples run 1, 3, ..., 999.
-				float num10 = (float)(((double)xMax - (double)xMin) / 500.0 * v1 + xMin);
-				float num12 = (float)pan.getExpectVal(0, (double)num10);
-				cht.Series[1].Points.AddXY((double)(float)Math.Log10((double)num10), (double)num12);
+				float conc = (float)(((double)xMax - (double)xMin) / 500.0 * k + xMin);
+				float expectVal = (float)pan.getExpectVal(0, conc);
+				cht.Series[1].Points.AddXY((float)Math.Log10(conc), expectVal);
 			}
 		}
 		return 0;
@@ -127,10 +127,10 @@ internal unsafe partial class Module1
 			float logMedian = (float)Math.Log10(ci[1]);
 			float logLower = (float)Math.Log10(ci[0]);
 			float logUpper = (float)Math.Log10(ci[2]);
-			cht.Series[0].Points.AddXY((double)logConc, (double)logLower);
-			cht.Series[1].Points.AddXY((double)logConc, (double)logMedian);
-			cht.Series[2].Points.AddXY((double)logConc, (double)logUpper);
-			cht.Series[3].Points.AddXY((double)logConc, (double)logConc);
+			cht.Series[0].Points.AddXY(logConc, logLower);
+			cht.Series[1].Points.AddXY(logConc, logMedian);
+			cht.Series[2].Points.AddXY(logConc, logUpper);
+			cht.Series[3].Points.AddXY(logConc, logConc);
 		}
 		return 0;
 	}
@@ -147,10 +147,10 @@ internal unsafe partial class Module1
 
 	/// <summary>
 	/// Copies s into unmanaged ANSI memory, measures it up to the terminating zero byte, passes
-	/// pointer and length to ut, then frees the buffer, so ut must not keep the pointer after it
-	/// returns.
+	/// pointer and length to assign, then frees the buffer, so assign must not keep the pointer
+	/// after it returns.
 	/// </summary>
-	internal static unsafe void MarshalString(string s, std.dg* os)
+	internal static unsafe void MarshalString(string s, std.basic_string* os)
 	{
 		IntPtr intPtr = Marshal.StringToHGlobalAnsi(s);
 		sbyte* ptr = (sbyte*)intPtr.ToPointer();
@@ -159,8 +159,8 @@ internal unsafe partial class Module1
 		{
 			ptr2++;
 		}
-		int num = (int)(ptr2 - ptr);
-		ut(os, ptr, (uint)num);
+		int len = (int)(ptr2 - ptr);
+		assign(os, ptr, (uint)len);
 		Marshal.FreeHGlobal(intPtr);
 	}
 
@@ -168,19 +168,13 @@ internal unsafe partial class Module1
 	{
 		// The column count is the largest replicate count over all levels; levels with fewer
 		// replicates leave their trailing cells empty.
-		int num = 0;
-		uint num22 = 0u;
-		if (0u < (uint)a.fCalib.Count)
+		int nReps = 0;
+		for (int i = 0; i < a.fCalib.Count; i++)
 		{
-			do
+			if (nReps < a.fCalib[i].Count)
 			{
-				if (num < a.fCalib[(int)num22].Count)
-				{
-					num = a.fCalib[(int)num22].Count;
-				}
-				num22 += 1u;
+				nReps = a.fCalib[i].Count;
 			}
-			while (num22 < (uint)a.fCalib.Count);
 		}
 		DataColumn dataColumn = new DataColumn();
 		dataColumn.DataType = Type.GetType("System.String");
@@ -189,46 +183,25 @@ internal unsafe partial class Module1
 		dataColumn.ColumnName = a.name;
 		dataColumn.ReadOnly = true;
 		dataColumn.Unique = false;
-		((DataColumnCollection)myTbl.Columns).Add(dataColumn);
-		uint num23 = 0u;
-		if (0u < (uint)num)
+		myTbl.Columns.Add(dataColumn);
+		for (int k = 0; k < nReps; k++)
 		{
-			do
-			{
-				dataColumn = new DataColumn();
-				dataColumn.DataType = Type.GetType("System.String");
-				uint lh = num23;
-				dataColumn.ColumnName = "Response" + lh.ToString();
-				dataColumn.ReadOnly = true;
-				dataColumn.Unique = false;
-				((DataColumnCollection)myTbl.Columns).Add(dataColumn);
-				num23 += 1u;
-			}
-			while (num23 < (uint)num);
+			dataColumn = new DataColumn();
+			dataColumn.DataType = Type.GetType("System.String");
+			dataColumn.ColumnName = "Response" + k.ToString();
+			dataColumn.ReadOnly = true;
+			dataColumn.Unique = false;
+			myTbl.Columns.Add(dataColumn);
 		}
-		uint num25 = 0u;
-		if (0u < (uint)a.fCalib.Count)
+		for (int i = 0; i < a.fCalib.Count; i++)
 		{
-			do
+			DataRow dataRow = myTbl.NewRow();
+			dataRow[0] = a.cCalib[i].ToString();
+			for (int j = 0; j < a.fCalib[i].Count; j++)
 			{
-				DataRow dataRow = myTbl.NewRow();
-				double num26 = a.cCalib[(int)num25];
-				dataRow[0] = num26.ToString();
-				uint num27 = 0u;
-				if (0u < (uint)a.fCalib[(int)num25].Count)
-				{
-					do
-					{
-						double num28 = a.fCalib[(int)num25][(int)num27];
-						dataRow[(int)num27 + 1] = num28.ToString();
-						num27 += 1u;
-					}
-					while (num27 < (uint)a.fCalib[(int)num25].Count);
-				}
-				myTbl.Rows.Add(dataRow);
-				num25 += 1u;
+				dataRow[j + 1] = a.fCalib[i][j].ToString();
 			}
-			while (num25 < (uint)a.fCalib.Count);
+			myTbl.Rows.Add(dataRow);
 		}
 	}
 
@@ -239,46 +212,36 @@ internal unsafe partial class Module1
 		dataColumn.ColumnName = "mean";
 		dataColumn.ReadOnly = true;
 		dataColumn.Unique = false;
-		((DataColumnCollection)myTbl.Columns).Add(dataColumn);
+		myTbl.Columns.Add(dataColumn);
 		DataColumn dataColumn2 = new DataColumn();
 		dataColumn2.DataType = Type.GetType("System.String");
 		dataColumn2.ColumnName = "5% percentile";
 		dataColumn2.ReadOnly = true;
 		dataColumn2.Unique = false;
-		((DataColumnCollection)myTbl.Columns).Add(dataColumn2);
+		myTbl.Columns.Add(dataColumn2);
 		DataColumn dataColumn3 = new DataColumn();
 		dataColumn3.DataType = Type.GetType("System.String");
 		dataColumn3.ColumnName = "median";
 		dataColumn3.ReadOnly = true;
 		dataColumn3.Unique = false;
-		((DataColumnCollection)myTbl.Columns).Add(dataColumn3);
+		myTbl.Columns.Add(dataColumn3);
 		DataColumn dataColumn4 = new DataColumn();
 		dataColumn4.DataType = Type.GetType("System.String");
 		dataColumn4.ColumnName = "95% percentile";
 		dataColumn4.ReadOnly = true;
 		dataColumn4.Unique = false;
-		((DataColumnCollection)myTbl.Columns).Add(dataColumn4);
+		myTbl.Columns.Add(dataColumn4);
 		// The row count follows CIValid, so cCalib must have at least as many entries.
-		if (0 < a.CIValid.Count)
+		for (int i = 0; i < a.CIValid.Count; i++)
 		{
-			int num = 0;
-			do
-			{
-				DataRow dataRow = myTbl.NewRow();
-				// Adds 1 before taking log10, so a zero value shows as 0 instead of minus
-				// infinity; a concentration of 99 shows as 2.0000.
-				double num2 = Math.Log10(a.cCalib[num] + 1.0);
-				dataRow[0] = num2.ToString("N4");
-				double num3 = Math.Log10(a.CIValid[num][0] + 1.0);
-				dataRow[1] = num3.ToString("N4");
-				double num4 = Math.Log10(a.CIValid[num][1] + 1.0);
-				dataRow[2] = num4.ToString("N4");
-				num4 = Math.Log10(a.CIValid[num][2] + 1.0);
-				dataRow[3] = num4.ToString("N4");
-				myTbl.Rows.Add(dataRow);
-				num++;
-			}
-			while (num < a.CIValid.Count);
+			DataRow dataRow = myTbl.NewRow();
+			// Adds 1 before taking log10, so a zero value shows as 0 instead of minus
+			// infinity; a concentration of 99 shows as 2.0000.
+			dataRow[0] = Math.Log10(a.cCalib[i] + 1.0).ToString("N4");
+			dataRow[1] = Math.Log10(a.CIValid[i][0] + 1.0).ToString("N4");
+			dataRow[2] = Math.Log10(a.CIValid[i][1] + 1.0).ToString("N4");
+			dataRow[3] = Math.Log10(a.CIValid[i][2] + 1.0).ToString("N4");
+			myTbl.Rows.Add(dataRow);
 		}
 	}
 
@@ -289,44 +252,35 @@ internal unsafe partial class Module1
 		dataColumn.ColumnName = "Sample_ID";
 		dataColumn.ReadOnly = true;
 		dataColumn.Unique = false;
-		((DataColumnCollection)myTbl.Columns).Add(dataColumn);
+		myTbl.Columns.Add(dataColumn);
 		DataColumn dataColumn2 = new DataColumn();
 		dataColumn2.DataType = Type.GetType("System.String");
 		dataColumn2.ColumnName = "5% percentile";
 		dataColumn2.ReadOnly = true;
 		dataColumn2.Unique = false;
-		((DataColumnCollection)myTbl.Columns).Add(dataColumn2);
+		myTbl.Columns.Add(dataColumn2);
 		DataColumn dataColumn3 = new DataColumn();
 		dataColumn3.DataType = Type.GetType("System.String");
 		dataColumn3.ColumnName = "median";
 		dataColumn3.ReadOnly = true;
 		dataColumn3.Unique = false;
-		((DataColumnCollection)myTbl.Columns).Add(dataColumn3);
+		myTbl.Columns.Add(dataColumn3);
 		DataColumn dataColumn4 = new DataColumn();
 		dataColumn4.DataType = Type.GetType("System.String");
 		dataColumn4.ColumnName = "95% percentile";
 		dataColumn4.ReadOnly = true;
 		dataColumn4.Unique = false;
-		((DataColumnCollection)myTbl.Columns).Add(dataColumn4);
+		myTbl.Columns.Add(dataColumn4);
 		// The row count follows CITarg, so ID must have at least as many entries. Unlike the
 		// validation table, these values are shown unscaled, not in log10.
-		if (0 < a.CITarg.Count)
+		for (int i = 0; i < a.CITarg.Count; i++)
 		{
-			int num = 0;
-			do
-			{
-				DataRow dataRow = myTbl.NewRow();
-				dataRow[0] = a.ID[num];
-				double num2 = a.CITarg[num][0];
-				dataRow[1] = num2.ToString("N4");
-				double num3 = a.CITarg[num][1];
-				dataRow[2] = num3.ToString("N4");
-				num3 = a.CITarg[num][2];
-				dataRow[3] = num3.ToString("N4");
-				myTbl.Rows.Add(dataRow);
-				num++;
-			}
-			while (num < a.CITarg.Count);
+			DataRow dataRow = myTbl.NewRow();
+			dataRow[0] = a.ID[i];
+			dataRow[1] = a.CITarg[i][0].ToString("N4");
+			dataRow[2] = a.CITarg[i][1].ToString("N4");
+			dataRow[3] = a.CITarg[i][2].ToString("N4");
+			myTbl.Rows.Add(dataRow);
 		}
 	}
 }
