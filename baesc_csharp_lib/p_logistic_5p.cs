@@ -17,8 +17,8 @@ namespace baesc_csharp_lib
         /// with data-based values before sampling.
         /// </summary>
         const double _A = 8000;
-        const double _Bb = 1800;
-        const double _Cc = 200;
+        const double _B = 1800;
+        const double _C = 200;
         const double _D = -0.5;
         const double _E = 1;
         const double _TAU = 0.01;
@@ -56,8 +56,8 @@ namespace baesc_csharp_lib
         }
         public p_logistic_5p() {
             A =_A;
-            B =_Bb;
-            C =_Cc;
+            B =_B;
+            C =_C;
             D =_D;
             E =_E;
             tau =_TAU;
@@ -339,7 +339,6 @@ namespace baesc_csharp_lib
                            para[5]=tmp_tau;
 
                     local_tmp = logLikelihood(nCalPts,para,a[iA].fCalib,a[iA].cCalib,x,conc2[0]);
-                    double priorProb = local_tmp;
                 
                     if (local_tmp > local_allProb0) {
                         accept = true;
@@ -359,7 +358,7 @@ namespace baesc_csharp_lib
                             if (uRand.NextDouble()>0.5)
                             {
                                 conc[0]=conc2[0];
-                                local_allProb0=priorProb;
+                                local_allProb0=local_tmp;
                                 A= tmp_A;
                                 B= tmp_B;
                                 C= tmp_C;
@@ -373,7 +372,7 @@ namespace baesc_csharp_lib
                         else
                         {
                              conc[0]=conc2[0];
-                             local_allProb0=priorProb;
+                             local_allProb0=local_tmp;
                              A= tmp_A;
                              B= tmp_B;
                              C= tmp_C;
@@ -458,7 +457,7 @@ namespace baesc_csharp_lib
         public void update_parameters(int iA ) {
             double tLogPost;
             double tmp_a = 0;
-            double tmp_scale = 0;
+            double tmp_b = 0;
             double tmp_c = 0;
             double tmpD = 0;
             double tmpE = 0;
@@ -469,7 +468,7 @@ namespace baesc_csharp_lib
             {
                 tLogPost = this.MCMCStep(iA);
                 tmp_a         += A;
-                tmp_scale     += B;
+                tmp_b         += B;
                 tmp_c         += C;
                 tmpD  += D;
                 tmpE  += E;
@@ -477,7 +476,7 @@ namespace baesc_csharp_lib
                 avg_logLike += tLogPost;
             }
             A=tmp_a/niter;  
-            B=tmp_scale/niter; 
+            B=tmp_b/niter; 
             C=tmp_c/niter;        
             D=tmpD/niter; 
             E=tmpE/niter; 
@@ -546,8 +545,8 @@ namespace baesc_csharp_lib
 
         override
         public double getExpectVal(int iA, double conc) {
-            double getLogYExp = B+(A-B)/(Math.Pow(1+Math.Pow(conc/C,D),E));
-            return getLogYExp;
+            double yExp = B+(A-B)/(Math.Pow(1+Math.Pow(conc/C,D),E));
+            return yExp;
         }
 
         override
@@ -570,13 +569,11 @@ namespace baesc_csharp_lib
             List<List<double>> x2 = new List<List<double>>();
             List<double> x3 = new List<double>(x);
             x2.Add(x3);
-            List<double> logConc_old = new List<double>();
+            List<double> conc_old = new List<double>();
             List<double> conc_new = new List<double>(1);
-            logConc_old.Add(cGuess(x,iA));
+            conc_old.Add(cGuess(x,iA));
             conc_new.Add(0);
-            // The concentration list is named logConc_old but holds a plain concentration;
-            // proposals take its log and exponentiate back.
-            double logPost_old = logLikelihood(1,a[iA].param_v, x2, logConc_old);
+            double logPost_old = logLikelihood(1,a[iA].param_v, x2, conc_old);
             double logPost;     
             bool found_it = false;
             bool accept = false;
@@ -585,9 +582,8 @@ namespace baesc_csharp_lib
                 local_obs_MCMC=0;
                 conf_Rand.Sigma = initial_sigma0*Math.Pow(2,ns);
                 for (int step = 0; step < num_trials + burnIn; ++step) {
-                    conc_new[0]=Math.Exp(Math.Log(logConc_old[0])+sigma0*conf_Rand.NextDouble());
+                    conc_new[0]=Math.Exp(Math.Log(conc_old[0])+sigma0*conf_Rand.NextDouble());
                     logPost = logLikelihood(1,a[iA].param_v, x2, conc_new);
-                    double logPost_vec_both = logPost;
                     if (logPost > logPost_old) {
                         accept = true;
                     } else {
@@ -603,8 +599,8 @@ namespace baesc_csharp_lib
                         if (step > burnIn) {
                             local_obs_MCMC++;
                         }
-                        logConc_old[0]=conc_new[0];
-                        logPost_old = logPost_vec_both;
+                        conc_old[0]=conc_new[0];
+                        logPost_old = logPost;
                     }
                 };
                 // Both operands are double, so the rate keeps its fraction.
