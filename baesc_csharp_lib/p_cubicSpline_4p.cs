@@ -15,7 +15,7 @@ namespace baesc_csharp_lib
     public class p_cubicSpline_4p : panel
     {
         private const double _A = 8000;
-        private const double _Bb = 1800;
+        private const double _B = 1800;
         private const double _sigma = 200;
         private const double _rho = 0.01;
 
@@ -66,7 +66,7 @@ namespace baesc_csharp_lib
             cm = Matrix<double>.Build.Random(0, 0);
 
             A = _A;
-            B = _Bb;
+            B = _B;
             sigma = _sigma;
             rho = _rho;
             parSampleSize = 4;
@@ -151,12 +151,12 @@ namespace baesc_csharp_lib
             double param_min_alpha = A + 0.1 * zRand.NextDouble();
             double param_min_beta = B + 0.1 * zRand.NextDouble();
             // sigma and rho are moved on the log scale, so they stay positive.
-            double log_sigma = Math.Exp(Math.Log(sigma) + 0.05 * zRand.NextDouble());
+            double param_sigma = Math.Exp(Math.Log(sigma) + 0.05 * zRand.NextDouble());
             double param_rho = Math.Exp(Math.Log(rho) + 0.05 * zRand.NextDouble());
 
             paramList.Add(param_min_alpha);
             paramList.Add(param_min_beta);
-            paramList.Add(log_sigma);
+            paramList.Add(param_sigma);
             paramList.Add(param_rho);
 
             xTest = logLikelihood(nCalPts, paramList, a[iA].fCalib, a[iA].cCalib);
@@ -176,7 +176,7 @@ namespace baesc_csharp_lib
             {
                 A = param_min_alpha;
                 B = param_min_beta;
-                sigma = log_sigma;
+                sigma = param_sigma;
                 rho = param_rho;
 
                 o_oldLL = xTest;
@@ -331,15 +331,13 @@ namespace baesc_csharp_lib
 			paramList.Add(a[iA].param_v[2]);
 			paramList.Add(a[iA].param_v[3]);
 
-			// The names are swapped: cCalibTest holds the signal replicates with x appended, and
-			// fCalibTest holds the concentrations with the guess appended.
-			List<List<double> > cCalibTest = new List<List<double> >(a[iA].fCalib);
-			List<double> fCalibTest = new List<double>(a[iA].cCalib);
+			List<List<double> > fCalibTest = new List<List<double> >(a[iA].fCalib);
+			List<double> cCalibTest = new List<double>(a[iA].cCalib);
 
-			cCalibTest.Add(x);
-			fCalibTest.Add(cEsti[0]);
+			fCalibTest.Add(x);
+			cCalibTest.Add(cEsti[0]);
 
-			double oldLL = logLikelihood(nCalPts, paramList, cCalibTest, fCalibTest);
+			double oldLL = logLikelihood(nCalPts, paramList, fCalibTest, cCalibTest);
 			
 			bool accept = false;
 			double newLL;
@@ -366,20 +364,15 @@ namespace baesc_csharp_lib
 
 					double param_min_alpha = A + 0.05 * zRand.NextDouble();
 					double param_min_beta = B + _rho * zRand.NextDouble();
-					double log_sigma = Math.Exp(Math.Log(sigma) + 0.001 * zRand.NextDouble());
+					double param_sigma = Math.Exp(Math.Log(sigma) + 0.001 * zRand.NextDouble());
 					double param_rho = Math.Exp(Math.Log(rho) + 0.001 * zRand.NextDouble());
 
 					paramList[0] = param_min_alpha;
 					paramList[1] = param_min_beta;
-					paramList[2] = log_sigma;
+					paramList[2] = param_sigma;
 					paramList[3] = param_rho;
 
 
-					List<List<double> > cCalibTest1 = new List<List<double> >(a[iA].fCalib);
-					List<double> fCalibTest1 = new List<double>(a[iA].cCalib);
-					cCalibTest1.Add(x);
-					fCalibTest1.Add(cEsti_old[0]);
-									
 					newLL = logLikelihood(nCalPts, paramList, a[iA].fCalib, a[iA].cCalib,x,cEsti_old[0]);
 
 					if (newLL > oldLL)
@@ -411,7 +404,7 @@ namespace baesc_csharp_lib
 
 								A = param_min_alpha;
 								B = param_min_beta;
-								sigma = log_sigma;
+								sigma = param_sigma;
 								rho = param_rho;
 
 								aCount ++;
@@ -425,7 +418,7 @@ namespace baesc_csharp_lib
 
 							A = param_min_alpha;
 							B = param_min_beta;
-							sigma = log_sigma;
+							sigma = param_sigma;
 							rho = param_rho;
 
 							aCount ++;
@@ -491,13 +484,13 @@ namespace baesc_csharp_lib
 				paramList[2] = sigma;
 				paramList[3] = rho;
 
-				cCalibTest = new List<List<double> >(a[iA].fCalib);
-				fCalibTest = new List<double>(a[iA].cCalib);
+				fCalibTest = new List<List<double> >(a[iA].fCalib);
+				cCalibTest = new List<double>(a[iA].cCalib);
 
-				cCalibTest.Add(x);
-				fCalibTest.Add(cEsti[0]);
+				fCalibTest.Add(x);
+				cCalibTest.Add(cEsti[0]);
 
-				oldLL = logLikelihood(nCalPts, paramList, cCalibTest, fCalibTest);
+				oldLL = logLikelihood(nCalPts, paramList, fCalibTest, cCalibTest);
 			}
 			
 			System.Array.Sort(postValArray);
@@ -515,24 +508,24 @@ namespace baesc_csharp_lib
 		/// </summary>
 		public override void update_parameters(int iA)
         {
-            double xpos = 0;
+            double logLike = 0;
             double _A0 = 0;
             double _B0 = 0;
             double _sigma0 = 0;
             double _rho0 = 0;
-            double accept_rate = 0;
+            double sum_logLike = 0;
 			int nPostIter = 20000;
 
 			for(int i = 0; i < nPostIter;i++) 
             {
-                xpos = MCMCStep(iA);
+                logLike = MCMCStep(iA);
                             
                 _A0 += A;
                 _B0 += B;
                 _sigma0 += sigma;
                 _rho0 +=  rho;
 
-                accept_rate += xpos;
+                sum_logLike += logLike;
             }
 
             A = _A0/nPostIter;
@@ -566,11 +559,6 @@ namespace baesc_csharp_lib
             {
                 m += Math.Log(x[i]);
             }
-
-            double theta_alpha = a[iA].param_v[0];
-            double theta_beta = a[iA].param_v[1];
-            double theta_sigma = a[iA].param_v[2];
-            double theta_rho = a[iA].param_v[3];
 
             m /= x.Count;
             m = Math.Exp(m);
@@ -643,7 +631,6 @@ namespace baesc_csharp_lib
             cm = Matrix<double>.Build.Random(cCalib_test.Count(), cCalib_test.Count());
             build_cov_matrix(ref cCalib_test, a[iA].param_v[2], a[iA].param_v[3], ref cm);
 
-            double detCm = cm.Determinant();
             Matrix<double> cm_inv = cm.Inverse();
 
             Matrix<double> rm = Matrix<double>.Build.Random(fCalib_test.Count(), 1);
@@ -688,7 +675,7 @@ namespace baesc_csharp_lib
         /// </summary>
         private void build_cov_matrix_vec(ref List<double> x, double sigma_, double rho_, double scalar_x, ref Matrix<double> cmv)
         {
-            double srrt_sigma_rho = sigma_ * rho_;
+            double sigma_rho = sigma_ * rho_;
             double lower;
 
             for (int i = 0; i < x.Count(); i++)
@@ -697,11 +684,11 @@ namespace baesc_csharp_lib
 
                 if (lower < 0)
                 {
-                    cmv[0, i] = srrt_sigma_rho * ((x[i] * x[i] * 0.5 * (lower * -1)) + (x[i] * x[i] * x[i] / 3.0));
+                    cmv[0, i] = sigma_rho * ((x[i] * x[i] * 0.5 * (lower * -1)) + (x[i] * x[i] * x[i] / 3.0));
                 }
                 else
                 {
-                    cmv[0, i] = srrt_sigma_rho * ((scalar_x * scalar_x * 0.5 * (lower)) + (scalar_x * scalar_x * scalar_x / 3.0));
+                    cmv[0, i] = sigma_rho * ((scalar_x * scalar_x * 0.5 * (lower)) + (scalar_x * scalar_x * scalar_x / 3.0));
                 }
             }
         }
