@@ -122,9 +122,5 @@ namespace baesc_csharp_lib
 			fCalVar = new List<double>();
 			parSample = new List<double>();
 		}
-
-        ~analyte()
-        {
-        }
 	}
 }

@@ -105,7 +105,7 @@ namespace baesc_csharp_lib
                     v = new List<double>();
                     // Replicates are read from column 3 onward, so a row with n cells holds n-3
                     // responses.
-                    for (int k=0; k < t.getNCalReps(j+1)-3; ++k ) {
+                    for (int k=0; k < t.getNCalReps(j+1)-PREFIX_COLS; ++k ) {
                         try
                         {
                             response = Convert.ToDouble(t.getElement(j+1,i+DESCRIPTION_INDEX+1+k));
@@ -294,22 +294,15 @@ namespace baesc_csharp_lib
         /// </summary>
         public void validate(int iA) {
                 double[] z = new double[3];
-                double[] zPtr;
-                zPtr = z;
                 for (int j=0; j < a[iA].cCalib.Count(); ++j) {
-                    confInt(iA, a[iA].fCalib[j], ref zPtr);
-                    for (int i=0; i<3; ++i) {
-                        a[iA].CIValid[j] = new List<double>(z);
-                    }
+                    confInt(iA, a[iA].fCalib[j], ref z);
+                    a[iA].CIValid[j] = new List<double>(z);
                 }
         }
 
         public void output(int iA)
         {
             a[iA].output();
-        }
-    
-        ~panel() {
         }
 
         /// <summary>

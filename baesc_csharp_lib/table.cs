@@ -28,20 +28,20 @@ namespace baesc_csharp_lib
                 }
                 TextReader fpin = theSourceFile.OpenText();
                 line = fpin.ReadLine();
-                string[] sproj = new string[BUFFER_LENGTH];
+                string[] cells = new string[BUFFER_LENGTH];
 
                 while(line!=null)
                 {
                     ++nRow;
                     // nCol becomes the field count of the last line read.
                     nCol = Regex.Matches(line,"\t").Count+1;
-                    sproj = line.Split('\t');
+                    cells = line.Split('\t');
                     string temp;
                     List<string> theList = new List<string>();
 
                     for(int i=0;i<nCol;i++)
                     {
-                        temp = Regex.Replace(sproj[i], @"^\s+","");
+                        temp = Regex.Replace(cells[i], @"^\s+","");
                         temp = Regex.Replace(temp, @"\s+$","");
                         if (temp.Length != 0) {
                             theList.Add(temp);
