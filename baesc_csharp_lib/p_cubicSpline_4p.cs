@@ -25,7 +25,6 @@ namespace baesc_csharp_lib
         double rho;
 
         double o_oldLL;
-        Matrix<double> cm;
 
         /// <summary>
         /// Throws on an empty list, because vec[0] is read before the loop.
@@ -63,8 +62,6 @@ namespace baesc_csharp_lib
         public p_cubicSpline_4p()
             : base()
         {
-            cm = Matrix<double>.Build.Random(0, 0);
-
             A = _A;
             B = _B;
             sigma = _sigma;
@@ -628,7 +625,7 @@ namespace baesc_csharp_lib
                 }
             }
 
-            cm = Matrix<double>.Build.Random(cCalib_test.Count(), cCalib_test.Count());
+            Matrix<double> cm = Matrix<double>.Build.Random(cCalib_test.Count(), cCalib_test.Count());
             build_cov_matrix(ref cCalib_test, a[iA].param_v[2], a[iA].param_v[3], ref cm);
 
             Matrix<double> cm_inv = cm.Inverse();
